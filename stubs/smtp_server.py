@@ -21,7 +21,8 @@ class Store:
 
 
 def login(server, session, envelope, mechanism, auth_data):
-    return AuthResult(success=auth_data.login == user.encode() and auth_data.password == password.encode())
+    ok = auth_data.login == user.encode() and auth_data.password == password.encode()
+    return AuthResult(success=ok, handled=False)  # handled=False: the server answers 235 or 535
 
 
 context = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
