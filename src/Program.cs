@@ -145,7 +145,7 @@ namespace SendEmail
 
                 // Enter Path to attachment (if any)
 
-                string strAttachment2 = "Reports\\temp\\Reports.zip";
+                string strAttachment2 = Path.Combine("Reports", "temp", "Reports.zip");
                 // This relative path resolves against the working directory, not the executable's
                 // folder. If the zip is missing, the mail is still sent without an attachment.
                 if (File.Exists(strAttachment2))
