@@ -82,6 +82,7 @@ namespace SendEmail
                         strToEmail = key1.GetValue("ToA").ToString();
                         strSubject = "Report";
                         strBody = "Hello User, Selnetec's activity reporter report is attached.\n";
+                        strAttachment = Path.Combine("Reports", "temp", "Reports.zip");
                     }
                 }
                 else
@@ -128,8 +129,8 @@ namespace SendEmail
                     writer.WriteLine("Test");
                 }
 
-                MailMessage oMessage = new MailMessage();
-                SmtpClient smtp = new SmtpClient();
+                using MailMessage oMessage = new MailMessage();
+                using SmtpClient smtp = new SmtpClient();
 
                 //Email ID you are sending email from
                 oMessage.From = new MailAddress(strFromEmail);
@@ -145,12 +146,11 @@ namespace SendEmail
 
                 // Enter Path to attachment (if any)
 
-                string strAttachment2 = Path.Combine("Reports", "temp", "Reports.zip");
-                // This relative path resolves against the working directory, not the executable's
-                // folder. If the zip is missing, the mail is still sent without an attachment.
-                if (File.Exists(strAttachment2))
+                // A relative path resolves against the working directory, not the executable's
+                // folder. If the file is missing, the mail is still sent without an attachment.
+                if (File.Exists(strAttachment))
                 {
-                    oMessage.Attachments.Add(new Attachment(strAttachment2));
+                    oMessage.Attachments.Add(new Attachment(strAttachment));
                 }
 
                 // The port is parsed below with int.Parse. A non-numeric value throws

@@ -31,11 +31,16 @@ run() { (cd "$D" && mono "$EXE" "$@" > out.txt 2>&1); }
 report() { (cd "$D" && unshare -m sh -c 'mount --bind "$0" /etc/hosts && exec mono "$1"' "$T/hosts" "$EXE" > out.txt 2>&1); }
 messages() { ls "$T/mail" | wc -l; }
 message() { tr -d '\r' < "$T/mail/0.eml"; }
+attached() { /usr/bin/python3 -c "import email, sys
+parts = [p for p in email.message_from_binary_file(open(sys.argv[1], 'rb')).walk() if p.get_filename() == sys.argv[2]]
+sys.exit(len(parts) != 1 or parts[0].get_payload(decode=True) != open(sys.argv[3], 'rb').read())" "$T/mail/0.eml" "$@"; }
 
-new; run localhost me@mailer.example secret you@mailer.example 2525 "Hello there" "The body."
+new; head -c 3000 /dev/urandom > "$D/notes.bin"
+run localhost me@mailer.example secret you@mailer.example 2525 "Hello there" "The body." notes.bin
 check "one message in the stub" '[ "$(messages)" = 1 ]'
 check "its headers and body" 'message | grep -qx "From: me@mailer.example" && message | grep -qx "To: you@mailer.example" &&
     message | grep -qx "Subject: Hello there" && message | grep -qx "The body."'
+check "the eighth argument is attached" 'attached notes.bin $D/notes.bin'
 check "log.txt has the timestamp line and Success" 'grep -q "^New file created: " $D/log.txt && grep -qx Success $D/log.txt'
 check "the console masks the password" 'grep -qxF "args[2] == ***" $D/out.txt && ! grep -q secret $D/out.txt'
 
@@ -48,9 +53,7 @@ check "a wrong password stores nothing and logs the exception" '[ "$(messages)" 
 new; mkdir -p "$D/Reports/temp"; head -c 5000 /dev/urandom > "$D/Reports/temp/Reports.zip"; report
 check "the report goes to the ToA recipient" '[ "$(messages)" = 1 ] && message | grep -qx "To: boss@mailer.example" &&
     message | grep -qx "Subject: Report" && message | grep -q "activity reporter report is attached"'
-check "with the zip attached" '/usr/bin/python3 -c "import email, sys
-parts = [p for p in email.message_from_binary_file(open(sys.argv[1], \"rb\")).walk() if p.get_filename() == \"Reports.zip\"]
-sys.exit(len(parts) != 1 or parts[0].get_payload(decode=True) != open(sys.argv[2], \"rb\").read())" $T/mail/0.eml $D/Reports/temp/Reports.zip'
+check "with the zip attached" 'attached Reports.zip $D/Reports/temp/Reports.zip'
 check "log.txt ends with Success" '[ "$(tail -n 1 $D/log.txt)" = Success ]'
 new; MONO_REGISTRY_PATH=$T/no-email report
 check "no Email subkey: the exception is printed, nothing logged or sent" 'grep -q Exception $D/out.txt &&
