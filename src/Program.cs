@@ -77,7 +77,7 @@ namespace SendEmail
                         strToEmail = "recipient@mailer.example";
                         inPort = "587";
 
-                        Microsoft.Win32.RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("ActivityReporter\\\\Email");
+                        Microsoft.Win32.RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("ActivityReporter\\Email");
                         // The recipient from the "ToA" value replaces the one set just above.
                         strToEmail = key1.GetValue("ToA").ToString();
                         strSubject = "Report";
