@@ -77,9 +77,9 @@ namespace SendEmail
                         strToEmail = "recipient@mailer.example";
                         inPort = "587";
 
-                        Microsoft.Win32.RegistryKey key1 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("ActivityReporter\\Email");
+                        Microsoft.Win32.RegistryKey emailKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("ActivityReporter\\Email");
                         // The recipient from the "ToA" value replaces the one set just above.
-                        strToEmail = key1.GetValue("ToA").ToString();
+                        strToEmail = emailKey.GetValue("ToA").ToString();
                         strSubject = "Report";
                         strBody = "Hello User, Selnetec's activity reporter report is attached.\n";
                         strAttachment = Path.Combine("Reports", "temp", "Reports.zip");
