@@ -15,7 +15,7 @@ namespace SendEmail
                 string strFromEmail = "alerts@mailer.example";
                 string strPassword = "YOUR_SMTP_PASSWORD";
                 string strToEmail = "recipient@mailer.example";
-                string inPort = "587";
+                string strPort = "587";
                 string strSubject = "test";
                 string strBody = "testbody";
                 string strAttachment = "d:\\user\\test1.txt";
@@ -48,7 +48,7 @@ namespace SendEmail
                     }
                     if (args.Length > 4 && args[4] != null)
                     {
-                        inPort = args[4];
+                        strPort = args[4];
                     }
                     if (args.Length > 5 && args[5] != null)
                     {
@@ -75,7 +75,7 @@ namespace SendEmail
                         strFromEmail = "alerts@mailer.example";
                         strPassword = "YOUR_SMTP_PASSWORD";
                         strToEmail = "recipient@mailer.example";
-                        inPort = "587";
+                        strPort = "587";
 
                         Microsoft.Win32.RegistryKey emailKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("ActivityReporter\\Email");
                         // The recipient from the "ToA" value replaces the one set just above.
@@ -91,7 +91,7 @@ namespace SendEmail
                     strFromEmail = "alerts@mailer.example";
                     strPassword = "YOUR_SMTP_PASSWORD";
                     strToEmail = "recipient@company.example";
-                    inPort = "587";
+                    strPort = "587";
                     strSubject = "Email Sent Testing";
                     strBody = "Test Mail for sending Email";
                     strAttachment = "D:\\Sample_Report_09082023.zip";
@@ -99,8 +99,8 @@ namespace SendEmail
                 // Every setting except the attachment must be non-empty before sending. For
                 // example, an empty subject given on the command line skips the send without any
                 // log entry.
-                if(strSmtpServer != "" && strFromEmail != "" && strPassword != "" && strToEmail != "" && inPort != "" && strSubject != "" && strBody != "")
-                    SendEmail(strSmtpServer, strFromEmail, strPassword, strToEmail, inPort, strSubject, strBody, strAttachment);
+                if(strSmtpServer != "" && strFromEmail != "" && strPassword != "" && strToEmail != "" && strPort != "" && strSubject != "" && strBody != "")
+                    SendEmail(strSmtpServer, strFromEmail, strPassword, strToEmail, strPort, strSubject, strBody, strAttachment);
             }
             catch (Exception ex)
             {
@@ -111,7 +111,7 @@ namespace SendEmail
         }
 
 
-        private static void SendEmail(string strSmtpServer, string strFromEmail, string strPassword, string strToEmail, string inPort, string strSubject, string strBody, string strAttachment)
+        private static void SendEmail(string strSmtpServer, string strFromEmail, string strPassword, string strToEmail, string strPort, string strSubject, string strBody, string strAttachment)
         {
 
             try
@@ -158,7 +158,7 @@ namespace SendEmail
                 smtp.Host = strSmtpServer;
 
                 // change the port number as per your server
-                smtp.Port = int.Parse(inPort);
+                smtp.Port = int.Parse(strPort);
                 smtp.UseDefaultCredentials = false;
                 smtp.Credentials = new System.Net.NetworkCredential(strFromEmail, strPassword);
                 // On port 587, System.Net.Mail upgrades the plain connection with STARTTLS when
